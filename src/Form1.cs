@@ -693,6 +693,7 @@ namespace AccessFavorites
 			this.richTextBoxScrap.Size = new System.Drawing.Size(0, 0);
 			this.richTextBoxScrap.TabIndex = 8;
 			this.richTextBoxScrap.Text = "";
+			this.richTextBoxScrap.WordWrap = false;
 			// 
 			// groupBoxTask
 			// 
@@ -777,6 +778,10 @@ namespace AccessFavorites
 			local_xml_file_name = username + "_" + this_machine_name + ".xml";
 			local_xml_file_path = Directory.GetCurrentDirectory() + "\\" + local_xml_file_name;
 			this_machine_root_path = Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
+			if(this_machine_root_path == "")
+			{
+				this_machine_root_path = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + @"\Favorites";
+			}
 			remote_xml_file_name = username + "_" + remote_machine_name + ".xml";
 			x_password = GetRegistryValue("x_password");
 			x_email = GetRegistryValue("x_email");
@@ -1371,6 +1376,7 @@ namespace AccessFavorites
 				{
 					Directory.Delete(this_machine_root_path + @"\" + remote_machine_name,true);
 				}
+				Directory.CreateDirectory(this_machine_root_path + @"\" + remote_machine_name);
 
 				XmlTextReader xmlr = null;
 				xmlr = new XmlTextReader(file_path);
@@ -1479,7 +1485,7 @@ namespace AccessFavorites
 		{
 			try
 			{
-				string full_folder = Path.GetFullPath(folder).TrimEnd('\\') + "\\";
+				string full_folder = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 				string full_path = Path.GetFullPath(path);
 				return full_path.StartsWith(full_folder, StringComparison.OrdinalIgnoreCase);
 			}
