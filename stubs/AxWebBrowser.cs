@@ -18,12 +18,6 @@ namespace AxSHDocVw
 
 	public class DWebBrowserEvents2_DocumentCompleteEvent
 	{
-		public object uRL;
-
-		public DWebBrowserEvents2_DocumentCompleteEvent(object uRL)
-		{
-			this.uRL = uRL;
-		}
 	}
 
 	public class AxWebBrowser : Control, ISupportInitialize
@@ -81,7 +75,7 @@ namespace AxSHDocVw
 			Document = new mshtml.HTMLDocumentClass(html);
 			if(DocumentComplete != null)
 			{
-				DocumentComplete(this, new DWebBrowserEvents2_DocumentCompleteEvent(location));
+				DocumentComplete(this, new DWebBrowserEvents2_DocumentCompleteEvent());
 			}
 
 			// the page's script sets document.forms[0].action and submits the form on load
