@@ -20,9 +20,14 @@ def stored_file(name):
     return os.path.join(DATA, "user_xmls", name)
 
 
-def last_stored(name):
+def existing_file(name):
     path = stored_file(name)
-    if path is None or not os.path.isfile(path):
+    return path if path is not None and os.path.isfile(path) else None
+
+
+def last_stored(name):
+    path = existing_file(name)
+    if path is None:
         return "Not Found"
     return time.strftime("%m/%d/%Y %I:%M:%S %p", time.localtime(os.path.getmtime(path)))
 
@@ -65,8 +70,8 @@ class Handler(BaseHTTPRequestHandler):
         elif page == "/accessfavorites/program/user_history.aspx":
             self.send(last_stored(q.get("local_filename")) + "|" + last_stored(q.get("remote_filename")))
         elif page == "/accessfavorites/program/user_xmls/write_uploaded_file.aspx":
-            path = stored_file(q.get("remote_filename"))
-            if path is None or not os.path.isfile(path):
+            path = existing_file(q.get("remote_filename"))
+            if path is None:
                 self.send("FILE NOT FOUND")
             else:
                 with open(path, encoding="utf-8") as f:

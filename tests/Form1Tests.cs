@@ -32,7 +32,7 @@ namespace AccessFavorites.Tests
 		{
 			data = "/tmp/accessfavorites-tests/server";
 			port = FreePort();
-			server = Serve("../../../../stubs/server.py " + port + " " + data, InstallFolder);
+			server = Serve("../../../../stubs/server.py " + port + " " + data, port, InstallFolder);
 		}
 
 		[OneTimeTearDown]
@@ -324,7 +324,7 @@ namespace AccessFavorites.Tests
 		public void PageNotFoundShowsErrorCode14()
 		{
 			int empty_port = FreePort();
-			Process empty = Serve("-m http.server --bind 127.0.0.1 " + empty_port, Work);
+			Process empty = Serve("-m http.server --bind 127.0.0.1 " + empty_port, empty_port, Work);
 			try
 			{
 				Start();
@@ -400,10 +400,9 @@ namespace AccessFavorites.Tests
 			return free;
 		}
 
-		private static Process Serve(string arguments, string folder)
+		private static Process Serve(string arguments, int port, string folder)
 		{
 			Process process = Process.Start(new ProcessStartInfo("python3", arguments) { WorkingDirectory = folder, UseShellExecute = false });
-			int port = int.Parse(arguments.Split(' ').First(a => a.All(char.IsDigit)));
 			WaitFor(() =>
 			{
 				try
