@@ -963,7 +963,7 @@ namespace AccessFavorites
 		private void AddIEToolBarButton()
 		{
 			RegistryKey software_key = Registry.LocalMachine.OpenSubKey("Software\\AccessFavorites",true);
-			string current_value = software_key.GetValue("toolbar_button_guid").ToString();
+			string current_value = software_key.GetValue("toolbar_button_guid","").ToString();
 			if(current_value == "")
 			{
 				try
@@ -984,6 +984,7 @@ namespace AccessFavorites
 					button_key.SetValue("Icon",install_folder + @"\remote_main.ico");
 					button_key.SetValue("CLSID","{1FBA04EE-3024-11D2-8F1F-0000F87ABD16}");
 					button_key.SetValue("Exec",install_folder + @"\AccessFavorites.exe");
+					button_key.Close();
 
 					MessageBox.Show(this,"If the AccessFavorites Icon doesn't show up in Internet Explorer," + "\n" + "Open Internet Explorer, go to \"View\", \"Toolbars\", then \"Customize\"" + "\n" + " and add the AccessFavorites icon.","Notice",MessageBoxButtons.OK,MessageBoxIcon.Information);
 				}
@@ -992,6 +993,7 @@ namespace AccessFavorites
 					MessageBox.Show(this,"Couldn't add a button to the Internet Explorer toolbar. ERROR CODE: 4","Error",MessageBoxButtons.OK,MessageBoxIcon.Stop);
 				}
 			}
+			software_key.Close();
 		}
 
 		private void RemoveIEToolBarButton()
@@ -999,7 +1001,7 @@ namespace AccessFavorites
 			RegistryKey software_key = Registry.LocalMachine.OpenSubKey("Software\\AccessFavorites",true);
 			if(software_key != null)
 			{
-				string current_value = software_key.GetValue("toolbar_button_guid").ToString();
+				string current_value = software_key.GetValue("toolbar_button_guid","").ToString();
 				if(current_value != "")
 				{
 					try
@@ -1050,9 +1052,10 @@ namespace AccessFavorites
 					}
 					richTextBoxScrap.SaveFile(rxml_full_file_path,RichTextBoxStreamType.UnicodePlainText);
 					
-					ReadXMLandCreateFiles(rxml_full_file_path);
-
-					MessageBox.Show(this,"Import Successful!","Import Successful",MessageBoxButtons.OK,MessageBoxIcon.Information);
+					if(ReadXMLandCreateFiles(rxml_full_file_path))
+					{
+						MessageBox.Show(this,"Import Successful!","Import Successful",MessageBoxButtons.OK,MessageBoxIcon.Information);
+					}
 				}
 
 				htmldownload = false;
@@ -1363,10 +1366,17 @@ namespace AccessFavorites
 			}
 		}
 
-		private void ReadXMLandCreateFiles(string file_path)
+		private bool ReadXMLandCreateFiles(string file_path)
 		{
 			int copied_error_count = 0;
 
+			if(remote_machine_name.Trim() == "")
+			{
+				MessageBox.Show(this,"Enter the Remote Computer Name on the Preferences tab before you Import.","Import",MessageBoxButtons.OK,MessageBoxIcon.Information);
+				return false;
+			}
+
+			XmlTextReader xmlr = null;
 			try
 			{
 				string copy_to_path = "";
@@ -1378,7 +1388,6 @@ namespace AccessFavorites
 				}
 				Directory.CreateDirectory(this_machine_root_path + @"\" + remote_machine_name);
 
-				XmlTextReader xmlr = null;
 				xmlr = new XmlTextReader(file_path);
 				xmlr.XmlResolver = null;
 				
@@ -1463,14 +1472,19 @@ namespace AccessFavorites
 			}
 			catch(Exception exml)
 			{
+				if(xmlr != null)
+				{
+					xmlr.Close();
+				}
 				MessageBox.Show(this,"There was an error reading the AccessFavorites File. ERROR CODE: 11 " + exml.ToString(),"Error",MessageBoxButtons.OK,MessageBoxIcon.Stop);
+				return false;
 			}
 
 			// remove the HOME folder if it isn't needed
 			if(copied_error_count < 1)
 			{
 				string del_empty_folder = this_machine_root_path + @"\" + remote_machine_name + @"\" + this_machine_name;
-				if(Directory.Exists(del_empty_folder))
+				if(this_machine_name.Trim() != "" & Directory.Exists(del_empty_folder))
 				{
 					Directory.Delete(del_empty_folder,true);
 				}
@@ -1479,6 +1493,7 @@ namespace AccessFavorites
 			{
 				MessageBox.Show(this,@"There were " + copied_error_count.ToString() +  " file(s) and/or folder(s) that were not copied. ERROR CODE: 12",@"",MessageBoxButtons.OK,MessageBoxIcon.Information);
 			}
+			return true;
 		}
 
 		private bool IsUnderFolder(string folder, string path)
@@ -1579,7 +1594,9 @@ namespace AccessFavorites
 			tbox.Text = "";
 			tbox.LoadFile(thepath,RichTextBoxStreamType.PlainText);
 			tbox.Text = tbox.Text.Replace("&","&amp;");
-			return tbox.Text.ToString();
+			string file_text = tbox.Text.ToString();
+			tbox.Dispose();
+			return file_text;
 		}
 
 
@@ -1606,8 +1623,10 @@ namespace AccessFavorites
 		private void openFileDialog1_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// import a saved favorites file
-			ReadXMLandCreateFiles(openFileDialog1.FileName.ToString());
-			MessageBox.Show(this,"Import Successful!","Success",MessageBoxButtons.OK,MessageBoxIcon.Information);
+			if(ReadXMLandCreateFiles(openFileDialog1.FileName.ToString()))
+			{
+				MessageBox.Show(this,"Import Successful!","Success",MessageBoxButtons.OK,MessageBoxIcon.Information);
+			}
 		}
 
 		private void buttonImpLocal_Click(object sender, System.EventArgs e)

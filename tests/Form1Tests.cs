@@ -188,6 +188,34 @@ namespace AccessFavorites.Tests
 		}
 
 		[Test]
+		public void ImportWithNoRemoteComputerNameLeavesTheFavoritesAlone()
+		{
+			Registry.LocalMachine.OpenSubKey("Software\\AccessFavorites", true).SetValue("remote_machine_name", "");
+			File.WriteAllText(Favorites + "/a.url", "[InternetShortcut]\nURL=http://a.example/\n");
+			Upload("bob_.xml", Entries(@"relative_path="""" name=""b.url"" ext="".url"" value=""y"""));
+			Start();
+
+			Click("buttonImport");
+			WaitForBoxes(1);
+
+			Assert.That(Directory.GetFileSystemEntries(Favorites), Is.EqualTo(new[] { Favorites + "/a.url" }));
+			Assert.That(boxes[0], Does.Contain("Remote Computer Name"));
+		}
+
+		[Test]
+		public void ImportWithNoNameForThisComputerKeepsWhatItImports()
+		{
+			Registry.LocalMachine.OpenSubKey("Software\\AccessFavorites", true).SetValue("this_machine_name", "");
+			Upload("bob_work.xml", Entries(@"relative_path="""" name=""b.url"" ext="".url"" value=""y"""));
+			Start();
+
+			Click("buttonImport");
+			WaitForBoxes(1);
+
+			Assert.That(File.Exists(Favorites + "/work/b.url"));
+		}
+
+		[Test]
 		public void ImportEntryOutsideTheRemoteFolderIsNotCreatedAndIsCounted()
 		{
 			Upload("bob_work.xml", Entries(@"relative_path=""..\.."" name=""escaped.url"" ext="".url"" value=""x""", @"relative_path="""" name=""kept.url"" ext="".url"" value=""y"""));
@@ -233,6 +261,7 @@ namespace AccessFavorites.Tests
 		[Test]
 		public void SavePreferencesUpdatesTheServerAndTheRegistry()
 		{
+			Registry.LocalMachine.OpenSubKey("Software\\AccessFavorites", true).DeleteValue("toolbar_button_guid");
 			Start();
 			Get<TextBox>("textBoxPassword").Text = "newsecret";
 			Get<TextBox>("textBoxEmail").Text = "bob@work.example";
@@ -265,6 +294,7 @@ namespace AccessFavorites.Tests
 		[Test]
 		public void ToolbarButtonIsAddedAndRemovedOnSave()
 		{
+			Registry.LocalMachine.OpenSubKey("Software\\AccessFavorites", true).DeleteValue("toolbar_button_guid");
 			Start();
 			Get<CheckBox>("checkBoxShowIEToolbar").Checked = true;
 			Click("buttonSavePrefs", 4);
