@@ -1380,7 +1380,6 @@ namespace AccessFavorites
 			try
 			{
 				string copy_to_path = "";
-				string this_text = "";
 
 				if(Directory.Exists(this_machine_root_path + @"\" + remote_machine_name))
 				{
@@ -1396,10 +1395,8 @@ namespace AccessFavorites
 					string isdir = xmlr.GetAttribute("isdir");
 					string name = xmlr.GetAttribute("name");
 					string value = xmlr.GetAttribute("value");
-					string paccess = "";
 		
 					string file_ext = xmlr.GetAttribute("ext");
-					string dir_path = xmlr.GetAttribute("path");
 					string relative_path = xmlr.GetAttribute("relative_path");
 					
 					if(xmlr.NodeType.ToString() == "Element")
