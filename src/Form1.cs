@@ -1530,7 +1530,7 @@ namespace AccessFavorites
 				bool is_directory = false;
 				
 				// check if directory
-				if((((int)fsinfo.Attributes & 0x10) > 0) == true) 
+				if((fsinfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
 				{
 					// its a directory
 					is_directory = true;
