@@ -870,8 +870,8 @@ namespace AccessFavorites
 
 		private void OpenWebBrowser(string n_url)
 		{
-			object o = (object)0;
-			object obj_url = (object)"";
+			object o = 0;
+			object obj_url = "";
 			axWebBrowser1.BringToFront();
 			axWebBrowser1.Navigate(n_url,ref o,ref obj_url,ref obj_url,ref obj_url);
 		}
@@ -936,10 +936,10 @@ namespace AccessFavorites
 			}
 			
 			RegistryKey software_key = Registry.LocalMachine.CreateSubKey("Software\\AccessFavorites");
-			software_key.SetValue("this_machine_name",textBoxThisComputerName.Text.ToString());
-			software_key.SetValue("remote_machine_name",textBoxRemoteComputerName.Text.ToString());
-			software_key.SetValue("x_email",textBoxEmail.Text.ToString());
-			software_key.SetValue("x_password",textBoxPassword.Text.ToString());
+			software_key.SetValue("this_machine_name",textBoxThisComputerName.Text);
+			software_key.SetValue("remote_machine_name",textBoxRemoteComputerName.Text);
+			software_key.SetValue("x_email",textBoxEmail.Text);
+			software_key.SetValue("x_password",textBoxPassword.Text);
 			software_key.Close();
 			GetAllRegistryValues();
 
@@ -1025,14 +1025,14 @@ namespace AccessFavorites
 
 		private void axWebBrowser1_DocumentComplete(object sender, AxSHDocVw.DWebBrowserEvents2_DocumentCompleteEvent e)
 		{			
-			string inner_text = ((DispHTMLDocument)this.document).body.innerText.ToString();
+			string inner_text = this.document.body.innerText.ToString();
 			string i_t = inner_text;
 
 			string[] pathsplit = axWebBrowser1.LocationURL.ToString().Split(new char[] {'?'});
 			if(getstuff)
 			{
 				getstuff = false;
-				string hdata = ((DispHTMLDocument)this.document).body.innerHTML.ToString();
+				string hdata = this.document.body.innerHTML.ToString();
 				if(hdata == "FILE NOT FOUND")
 				{
 					MessageBox.Show(this,"There is no file available for Import.","File Not Found",MessageBoxButtons.OK,MessageBoxIcon.Information);
@@ -1100,14 +1100,14 @@ namespace AccessFavorites
 
             if(pathsplit[0] == "http://www.telbelia.example/accessfavorites/program/user_history.aspx")
             {
-				string t_history = ((DispHTMLBody)this.body).innerText.ToString();
+				string t_history = this.body.innerText.ToString();
 				string[] days = t_history.Split(new char[] {'|'});
 				if(days.Length >= 2)
 				{
-					labelLocalLE.Text = days[0].ToString();
-					labelRemoteLE.Text = days[1].ToString();
+					labelLocalLE.Text = days[0];
+					labelRemoteLE.Text = days[1];
 
-					if(days[1].ToString() != "Not Found" & htmldownload)
+					if(days[1] != "Not Found" & htmldownload)
 					{
 						string dld_url = @"http://telbelia.example/AccessFavorites/program/user_xmls/write_uploaded_file.aspx?"; 
 						dld_url = dld_url + "remote_filename=" + remote_xml_file_name;
@@ -1117,7 +1117,7 @@ namespace AccessFavorites
 						OpenWebBrowser(dld_url);
 
 					}
-					else if(days[1].ToString() == "Not Found" & htmldownload)
+					else if(days[1] == "Not Found" & htmldownload)
 					{
 						htmldownload = false;
 						panelTask.Visible = false;
@@ -1132,7 +1132,7 @@ namespace AccessFavorites
 			{
 				if(!valid_user)
 				{
-					string is_valid = ((DispHTMLBody)this.body).innerText.ToString();
+					string is_valid = this.body.innerText.ToString();
 
 					if(is_valid == "NOT VALID")
 					{
@@ -1174,7 +1174,7 @@ namespace AccessFavorites
 			}
 			else if(pathsplit[0] == "http://www.telbelia.example/accessfavorites/program/user_xmls/upload_save.aspx")
 			{
-				string saved_success = ((DispHTMLBody)this.body).innerText.ToString();
+				string saved_success = this.body.innerText.ToString();
 				if(saved_success == "ERROR SAVING")
 				{
 					MessageBox.Show(this,"Your file upload was not successful. ERROR CODE: 9","ERROR",MessageBoxButtons.OK,MessageBoxIcon.Stop);
@@ -1225,7 +1225,7 @@ namespace AccessFavorites
 
 		private mshtml.HTMLBody body
 		{
-			get { return (mshtml.HTMLBody) ((DispHTMLDocument) this.document).body; }            
+			get { return (mshtml.HTMLBody)this.document.body; }            
 		}
 
 		private void StartUserValidation()
@@ -1289,7 +1289,7 @@ namespace AccessFavorites
 					this.Refresh();
 					File.Delete(local_xml_file_path);
 					StreamWriter tw = new StreamWriter(local_xml_file_path,true,System.Text.Encoding.Unicode);
-					tw.Write(richTextBoxScrap.Text.ToString());
+					tw.Write(richTextBoxScrap.Text);
 					tw.Close();
 
 					groupBoxTask.Text = "Export Status: Step 3 of 3 - Exporting...";
@@ -1399,7 +1399,7 @@ namespace AccessFavorites
 					string file_ext = xmlr.GetAttribute("ext");
 					string relative_path = xmlr.GetAttribute("relative_path");
 					
-					if(xmlr.NodeType.ToString() == "Element")
+					if(xmlr.NodeType == XmlNodeType.Element)
 					{
 						if(isdir == "True" | isdir == "False")
 						{
@@ -1591,7 +1591,7 @@ namespace AccessFavorites
 			tbox.Text = "";
 			tbox.LoadFile(thepath,RichTextBoxStreamType.PlainText);
 			tbox.Text = tbox.Text.Replace("&","&amp;");
-			string file_text = tbox.Text.ToString();
+			string file_text = tbox.Text;
 			tbox.Dispose();
 			return file_text;
 		}
@@ -1620,7 +1620,7 @@ namespace AccessFavorites
 		private void openFileDialog1_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// import a saved favorites file
-			if(ReadXMLandCreateFiles(openFileDialog1.FileName.ToString()))
+			if(ReadXMLandCreateFiles(openFileDialog1.FileName))
 			{
 				MessageBox.Show(this,"Import Successful!","Success",MessageBoxButtons.OK,MessageBoxIcon.Information);
 			}
