@@ -360,7 +360,7 @@ namespace AccessFavorites
 			this.buttonHelpMain.TabIndex = 10;
 			this.buttonHelpMain.Text = "Help";
 			this.buttonHelpMain.TextAlign = System.Drawing.ContentAlignment.BottomCenter;
-			this.buttonHelpMain.Click += new System.EventHandler(this.button1_Click);
+			this.buttonHelpMain.Click += new System.EventHandler(this.buttonHelpMain_Click);
 			// 
 			// tabPageImport
 			// 
@@ -881,7 +881,7 @@ namespace AccessFavorites
 			OpenWebBrowser(install_folder + @"\help\help_redirect.html");
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void buttonHelpMain_Click(object sender, System.EventArgs e)
 		{		
 			ShowHelp();
 		}
