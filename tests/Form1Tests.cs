@@ -13,7 +13,7 @@ namespace AccessFavorites.Tests
 	using Microsoft.Win32;
 	using NUnit.Framework;
 
-	// Each job of ../shared/JOBS.md through Form1, its browser stand-in and the stand-in server;
+	// Each of the program's tasks through Form1, its browser stand-in and the stand-in server;
 	// the user profile (Favorites) and the registry are the tests' own (tests.runsettings).
 	public class Form1Tests
 	{
